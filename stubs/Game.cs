@@ -1,5 +1,6 @@
 // Stand-in for the game's classes that FrostChat calls: the chat, the console, text input, the
-// HUD and the log. What the player would see is printed to standard output, one line each.
+// HUD and the log. What the player would see is printed to standard output, a line a call (the
+// Num0 list keeps its own line breaks).
 using UnityEngine;
 using UnityEngine.UI;
 
