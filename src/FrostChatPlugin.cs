@@ -38,10 +38,10 @@ namespace FrostChat
         /// <summary>
         /// MinValue means no streak and no block are active at startup.
         /// </summary>
-        private System.DateTime _streakStart = System.DateTime.MinValue;
+        private DateTime _streakStart = DateTime.MinValue;
 
         // Блокировка: до этого момента (UTC) бинды игнорируются
-        private System.DateTime _blockedUntil = System.DateTime.MinValue;
+        private DateTime _blockedUntil = DateTime.MinValue;
         private float _nextBlockHint; // HUD-напоминание раз в 3 с
 
         void Awake()
@@ -123,9 +123,9 @@ namespace FrostChat
         {
             // The block check runs before the empty-phrase check, so even an unbound key shows the
             // remaining time while blocked.
-            if (_asEnabled.Value && System.DateTime.UtcNow < _blockedUntil)
+            if (_asEnabled.Value && DateTime.UtcNow < _blockedUntil)
             {
-                var left = _blockedUntil - System.DateTime.UtcNow;
+                var left = _blockedUntil - DateTime.UtcNow;
                 // The HUD reminder is throttled to once every 3 s of game time. The block itself
                 // is measured in UTC wall-clock time, so pausing the game does not shorten it.
                 if (Time.time >= _nextBlockHint)
@@ -145,7 +145,7 @@ namespace FrostChat
             // Антиспам: серия фраз
             if (_asEnabled.Value)
             {
-                var now = System.DateTime.UtcNow;
+                var now = DateTime.UtcNow;
                 // The window is fixed from the first phrase of a streak, not sliding. With
                 // WindowSeconds 90, a press 91 s after the streak began starts a new streak at 1,
                 // however recent the previous press was.
@@ -170,7 +170,7 @@ namespace FrostChat
 
         private void TriggerBlock()
         {
-            _blockedUntil = System.DateTime.UtcNow.AddMinutes(_asBlockMinutes.Value);
+            _blockedUntil = DateTime.UtcNow.AddMinutes(_asBlockMinutes.Value);
             // Resetting the streak means that after the block expires, counting starts again from
             // zero.
             _streak = 0;
@@ -219,7 +219,7 @@ namespace FrostChat
             if (!any) sb.Append("\nфраз нет — заполни Num1-9 в SYVALIX.FrostChat.cfg");
             // The same condition as in HandleBind, so the list shows the block only while binds
             // are actually refused.
-            if (_asEnabled.Value && System.DateTime.UtcNow < _blockedUntil)
+            if (_asEnabled.Value && DateTime.UtcNow < _blockedUntil)
                 sb.Append("\nантиспам: бинды заблокированы до "
                     + _blockedUntil.ToLocalTime().ToString("HH:mm"));
             MessageHud.instance.ShowMessage(MessageHud.MessageType.TopLeft, sb.ToString());
