@@ -79,7 +79,7 @@ namespace FrostChat
             {
                 // Keypad1 through Keypad9 are consecutive KeyCode values. The lowest key pressed
                 // this frame wins.
-                if (Input.GetKeyDown((KeyCode)((int)KeyCode.Keypad1 + (i - 1))))
+                if (Input.GetKeyDown(KeyCode.Keypad1 + (i - 1)))
                 {
                     pressed = i;
                     break;
